@@ -136,10 +136,6 @@ public class Controller : MonoBehaviour
         }
         deathNumber.Setup();
         #endregion
-
-        // This runs in Awake, before Start reads the saved language, so it picks the list from the
-        // language value set on the component.
-        SetGeorgeRepeatLine();
     }
 
     // Start is called before the first frame update
@@ -168,6 +164,7 @@ public class Controller : MonoBehaviour
         }
 
         SetPlayAgainText();
+        SetGeorgeRepeatLine();
 
         callingMat.color = Color.black;
         energyMat.color = energyColor;

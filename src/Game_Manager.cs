@@ -7,6 +7,6 @@ public enum Language { Null, English, French };
 
 public enum NumberType
 {
-    Sent,
+    Called,
     Received
 }
