@@ -15,7 +15,7 @@ public class Dialogue : MonoBehaviour
     public Number currentNumber;
     // Not null while a line is still being typed out.
     public Coroutine lineCor;
-    public float characterDelay = .03f;
+    const float characterDelay = .03f;
 
     List<line> lines;
     int lineIndex;
