@@ -155,7 +155,7 @@ public static class Example
         }
         else if (words.Length == 3 && words[0] == "drag" && Parse(words[1], out float dx) && Parse(words[2], out float dy))
         {
-            Vector3 start = c.cam.WorldToScreenPoint(c.transform.position);
+            Vector3 start = Target(c, "phone").Value;
             Host.MouseDown(start);
             Host.Frame();
             for (int i = 1; i <= 20; i++)

@@ -188,7 +188,7 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.deltaTime = deltaTime;
-            List<MonoBehaviour> behaviours = objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
+            List<MonoBehaviour> behaviours = Active<MonoBehaviour>().ToList();
             foreach (MonoBehaviour b in behaviours.Where(b => !b.awake))
             {
                 b.awake = true;
@@ -216,6 +216,11 @@ namespace UnityEngine
             frame++;
             Input.down = Input.up = false;
         }
+
+        /// <summary>
+        /// The components of type T on the objects that are active in the hierarchy.
+        /// </summary>
+        internal static IEnumerable<T> Active<T>() where T : Component => objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<T>());
 
         public static void Run(float seconds)
         {
@@ -511,7 +516,7 @@ namespace UnityEngine
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
-            foreach (SphereCollider c in Host.objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<SphereCollider>()))
+            foreach (SphereCollider c in Host.Active<SphereCollider>())
             {
                 Vector3 toCenter = c.transform.position - ray.origin;
                 float along = Vector3.Dot(toCenter, ray.direction);
