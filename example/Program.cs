@@ -40,8 +40,8 @@ public static class Example
         c.stopLerpSpeed = 2;
         c.maxXSpeed = 180;
         c.maxYSpeed = 180;
-        // Controller passes the mask where Raycast takes the ray's length.
-        c.raycastMask = 100;
+        // The Default layer, on which every object of the scene lies.
+        c.raycastMask = 1;
         c.triggerDistance = .15f;
         c.cadranSpeed = 360;
         c.typedNumber = string.Empty;

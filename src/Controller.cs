@@ -306,7 +306,7 @@ public class Controller : MonoBehaviour
 
     void GetTarget()
     {
-        if (Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, (int)raycastMask))
+        if (Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, Mathf.Infinity, raycastMask))
         {
             if (hit.collider.CompareTag("Phone"))
             {
@@ -456,12 +456,13 @@ public class Controller : MonoBehaviour
 
                 if (plotLine.Count > 0)
                 {
-                    if (plotLine[0].numerType == NumberType.Called)
+                    if (plotLine[0].numerType == NumberType.Called && (!plotLine[0].pickRandom || randomLine.Count > 0))
                     {
                         _call = plotLine[0];
                         plotLine.RemoveAt(0);
                         // A pickRandom plot slot is used up, and a random entry is played in its
-                        // place. This takes one item from each queue.
+                        // place. This takes one item from each queue. With no random entry left, the
+                        // slot waits at the head of the plot.
                         if (_call.pickRandom)
                         {
                             _call = randomLine[Random.Range(0, randomLine.Count)];
@@ -825,7 +826,8 @@ public class Controller : MonoBehaviour
         if (spiritPresence >= 1)
         {
             spiritPresence = 1;
-            SpiritTotallyIn(!dialogue.currentNumber.spiritException);
+            if (!spiritIn)
+                SpiritTotallyIn(!dialogue.currentNumber.spiritException);
         }
     }
 

@@ -23,6 +23,7 @@ namespace UnityEngine
     public class GameObject : Object
     {
         public string tag;
+        public int layer;
         public Transform transform;
         public bool activeSelf = true;
         internal List<Component> components = new List<Component>();
@@ -302,7 +303,7 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public const float PI = (float)System.Math.PI, Deg2Rad = PI / 180, Rad2Deg = 180 / PI;
+        public const float PI = (float)System.Math.PI, Deg2Rad = PI / 180, Rad2Deg = 180 / PI, Infinity = float.PositiveInfinity;
 
         public static float Sin(float f) => (float)System.Math.Sin(f);
         public static float Cos(float f) => (float)System.Math.Cos(f);
@@ -511,12 +512,13 @@ namespace UnityEngine
     public static class Physics
     {
         /// <summary>
-        /// The nearest sphere collider of an active object that the ray enters within maxDistance.
+        /// The nearest sphere collider of an active object, on a layer that layerMask holds, that the
+        /// ray enters within maxDistance.
         /// </summary>
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = default;
-            foreach (SphereCollider c in Host.Active<SphereCollider>())
+            foreach (SphereCollider c in Host.Active<SphereCollider>().Where(s => (layerMask & (1 << s.gameObject.layer)) != 0))
             {
                 Vector3 toCenter = c.transform.position - ray.origin;
                 float along = Vector3.Dot(toCenter, ray.direction);

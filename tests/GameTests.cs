@@ -74,6 +74,11 @@ public class GameTests
     public void DraggingTurnsThePhoneWhichKeepsTurningAndLevelsOut()
     {
         Start();
+        // Layer 2 is outside the raycast mask: the phone can't be grabbed there.
+        c.gameObject.layer = 2;
+        Play("drag 200 100");
+        Assert.Equal(0, c.transform.localEulerAngles.y);
+        c.gameObject.layer = 0;
         Play("drag 200 100");
         float turned = c.transform.localEulerAngles.y;
         Assert.InRange(turned, 1, 180);
@@ -128,10 +133,17 @@ public class GameTests
     {
         Start();
         FirstInPlot(n => n.pickRandom);
+        Number slot = c.plotLine[0];
         Play("dial 2222");
         Assert.Equal(2, c.randomLine.Count);
         Assert.False(c.dialogue.currentNumber.plot);
         Assert.Equal(8, c.plotLine.Count);
+        // With no random entry left, the slot stays at the head of the plot.
+        c.plotLine.Insert(0, slot);
+        c.randomLine.Clear();
+        Play("click handle", "dial 4444");
+        Assert.Same(slot, c.plotLine[0]);
+        Assert.False(c.calling);
         c.plotLine.Clear();
         c.randomLine.Clear();
         Play("click handle", "dial 3333");
