@@ -145,7 +145,6 @@ public class GameTests
         Assert.Same(slot, c.plotLine[0]);
         Assert.False(c.calling);
         c.plotLine.Clear();
-        c.randomLine.Clear();
         Play("click handle", "dial 3333");
         Assert.False(c.dialogue.dialogueButton.activeSelf);
         Assert.False(c.calling);
