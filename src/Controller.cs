@@ -215,7 +215,7 @@ public class Controller : MonoBehaviour
         {
             // Releasing during dialing, before the trigger was reached, rewinds the dial without
             // typing.
-            if ((mode == ControlMode.Type))
+            if (mode == ControlMode.Type)
             {
                 mode = ControlMode.Idle;
                 lastInputs = Vector3.zero;
