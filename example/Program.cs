@@ -56,7 +56,6 @@ public static class Example
         c.eyesLimit = new Vector2(0, 40);
         c.endShakeCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
         c.spiritCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
-        c.callingNumbers = new List<Number>();
 
         // The holes lie counter-clockwise from the finger stop, 30 degrees apart, as seen from the
         // camera above: raising the dial's y angle turns them clockwise to the stop.

@@ -44,9 +44,9 @@ public class GameTests
     string Shown => output.ToString();
     string Line => c.dialogue.dialogueText.text;
 
-    void FirstInPlot(Func<Number, bool> which)
+    void FirstInPlot(Predicate<Number> which)
     {
-        Number n = c.plotLine.Find(x => which(x));
+        Number n = c.plotLine.Find(which);
         c.plotLine.Remove(n);
         c.plotLine.Insert(0, n);
     }
